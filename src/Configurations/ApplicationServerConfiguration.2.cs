@@ -12,36 +12,8 @@ namespace GALBERIX.Monitoring.Utility.Configurations
     /// <summary>
     /// Application Server Configuration
     /// </summary>
-    public class ApplicationServerConfiguration : ConfigurationSection
+    public partial class ApplicationServerConfiguration : ConfigurationSection
     {
-        /// <summary>
-        /// Cached for the process lifetime after the first successful read, so changes to the
-        /// section need an application restart to take effect.
-        /// </summary>
-        private static ApplicationServerConfiguration m_instance;
-
-        internal ApplicationServerConfiguration()
-        {
-        }
-
-        /// <summary>
-        /// Instance
-        /// </summary>
-        public static ApplicationServerConfiguration Instance
-        {
-            get
-            {
-                if (m_instance == null)
-                {
-                    // Stays null when the "applicationServer" section is missing or of another
-                    // type, so a caller reading a property then throws NullReferenceException. The
-                    // null is not cached, so the read is retried on the next access.
-                    m_instance = ConfigurationManager.GetSection("applicationServer") as ApplicationServerConfiguration;
-                }
-                return m_instance;
-            }
-        }
-
         /// <summary>
         /// Gets or sets the http exposure address.
         /// </summary>

@@ -7,7 +7,7 @@ namespace GALBERIX.Monitoring.Utility.Configurations
     /// <summary>
     /// Configuration instance
     /// </summary>
-    public class ApplicationServerConfiguration : ConfigurationSection
+    public partial class ApplicationServerConfiguration : ConfigurationSection
     {
         private string m_RootPath;
         private string m_RootUrl;
@@ -313,16 +313,6 @@ namespace GALBERIX.Monitoring.Utility.Configurations
 
         #region Image resource
 
-        public string ImageRootUrl
-        {
-            get { return RootUrl + "images/"; }
-        }
-
-        public string ImageRootPath
-        {
-            get { return RootPath + "images\\"; }
-        }
-
         public string SoundRootUrl
         {
             get { return RootUrl + "sounds/"; }
@@ -331,18 +321,6 @@ namespace GALBERIX.Monitoring.Utility.Configurations
         public string SoundRootPath
         {
             get { return RootPath + "sounds\\"; }
-        }
-
-        public string MapImageRootUrl
-        {
-            get { return ImageRootUrl + "MapImages/"; }
-        }
-
-        public string MapImageRootPath
-        {
-            // Sits under RootPath, while MapImageRootUrl sits under the images URL, so the file
-            // and URL trees differ for map images.
-            get { return RootPath + "MapImages\\"; }
         }
         #endregion
 
@@ -499,6 +477,16 @@ namespace GALBERIX.Monitoring.Utility.Configurations
         {
             get { return (string)this["propertyName"]; }
             set { this["propertyName"] = value; }
+        }
+    }
+
+    public class StartingService : ConfigurationElement
+    {
+        [ConfigurationProperty("serviceName", IsRequired = true)]
+        public string ServiceName
+        {
+            get { return (string)this["serviceName"]; }
+            set { this["serviceName"] = value; }
         }
     }
 

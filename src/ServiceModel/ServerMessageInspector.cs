@@ -12,7 +12,6 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
     using System.Threading;
     using System.Xml;
 
-    using GT.Common.Serialization;
     using GALBERIX.Monitoring.Utility.Configurations;
     using GALBERIX.Monitoring.Utility.ExceptionProcess;
     using GALBERIX.Monitoring.Utility.Security;

@@ -175,7 +175,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
             {
                 bindingName = "msmq";
             }
-            else if (type == (int)ProtocolType.HTTP)
+            else if (type == (int)ProtocolType.BasicHttpBinding)
             {
                 bindingName = "httpBinding";
             }
@@ -209,7 +209,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
                 local.UseActiveDirectory = false;
                 return local;
             }
-            else if (type == (int)ProtocolType.HTTP)
+            else if (type == (int)ProtocolType.BasicHttpBinding)
             {
                 BasicHttpBinding binding = new BasicHttpBinding(bindingName);
                 binding.MaxReceivedMessageSize = int.MaxValue;

@@ -22,9 +22,9 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
             {
                 if(m_States.Contains(true))
                 {
-                    // A mix of passes and failures gives Abnormal; only passes give Normal, and
+                    // A mix of passes and failures gives Fault; only passes give Okay, and
                     // only failures give Crash.
-                    status = m_States.Contains(false) ? ObjectStatus.Abnormal : ObjectStatus.Normal ;
+                    status = m_States.Contains(false) ? ObjectStatus.Fault : ObjectStatus.Okay ;
                 }
                 else
                 {

@@ -5,7 +5,7 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
 {
     /// <summary>
     /// Polls a target on a timer, smooths results through StatusAnalyzer and raises
-    /// ObjectStatusChanged; a change to Unavailable is held back for ObjectCrashDelayTime and
+    /// ObjectStatusChanged; a change to Crash is held back for ObjectCrashDelayTime and
     /// dropped if the target changes status again first.
     /// </summary>
     public class StatusMonitor<T>:IDisposable
@@ -135,12 +135,12 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
                     OrginalStatus = m_OrginalStatus
 				};
                 // Updated before the delay branch, so a status reported later is compared with
-                // Unavailable even while that crash is still held.
+                // Crash even while that crash is still held.
                 m_OrginalStatus = currentStatus;
 
                 // Example: with the default 10 s delay and 2 s polls, about five polls can pass
                 // before the crash is reported.
-                if (currentStatus == ObjectStatus.Unavailable && m_ObjectCrashDelayTime.TotalMilliseconds > 0)
+                if (currentStatus == ObjectStatus.Crash && m_ObjectCrashDelayTime.TotalMilliseconds > 0)
                 {
                     m_ObjectCrashArgs = arg;
                     // Infinite period makes the delay timer fire only once per crash.

@@ -1,0 +1,36 @@
+using System;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using GALBERIX.Monitoring.Utility.ServiceModel;
+
+namespace GALBERIX.Monitoring.Service.Core
+{
+    /// <summary>
+    /// Endpoint behaviour of the WCF protocol: a client sends the user header and turns a service's
+    /// error header into a ServiceException; a service reads the user header, validates the token
+    /// and writes its errors into the error header.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
+    public class ServiceContractImpAttribute : Attribute, IEndpointBehavior
+    {
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+        {
+        }
+
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+        {
+            clientRuntime.MessageInspectors.Add(new ClientMessageInspector());
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+        {
+            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(new ServerMessageInspector());
+            endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new ServiceErrorHandler(endpointDispatcher.DispatchRuntime.Type));
+        }
+
+        public void Validate(ServiceEndpoint endpoint)
+        {
+        }
+    }
+}
