@@ -16,7 +16,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
         /// </summary>
         void IClientMessageInspector.AfterReceiveReply(ref Message reply, object correlationState)
         {
-            int idx = reply.Headers.FindHeader("ExceptionSoapHeader", "http://www.GT.com/");
+            int idx = reply.Headers.FindHeader("ExceptionSoapHeader", CustomHeaderNames.HeaderNamespace);
             if (idx >= 0)
             {
                 var reader = reply.Headers.GetReaderAtHeader(idx);

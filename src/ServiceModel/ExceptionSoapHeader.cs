@@ -63,7 +63,6 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
 
             while (!reader.EOF)
             {
-                reader.Read();
                 if (reader.Name == "type" && reader.IsStartElement())
                     qbc.ExceptionType = (SoapExceptionType)Enum.Parse(
                         typeof(SoapExceptionType), reader.ReadElementContentAsString());
@@ -73,6 +72,8 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
                     qbc.Stack = reader.ReadElementContentAsString();
                 else if (reader.Name == "appversion" && reader.IsStartElement())
                     qbc.AppVersion = reader.ReadElementContentAsString();
+                else
+                    reader.Read();
             }
             return qbc;
         }

@@ -49,7 +49,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
         {
             UserSoapHeader header = null;
 
-            int headerIndex = request.Headers.FindHeader("UserSoapHeader", "http://www.GT.com/");
+            int headerIndex = request.Headers.FindHeader("UserSoapHeader", CustomHeaderNames.HeaderNamespace);
             if (headerIndex >= 0)
             {
                 XmlDictionaryReader reader = request.Headers.GetReaderAtHeader(headerIndex);

@@ -35,7 +35,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
 
         public override string Namespace
         {
-            get { return "http://www.vendor.example/"; }
+            get { return CustomHeaderNames.HeaderNamespace; }
         }
 
         protected override void OnWriteHeaderContents(XmlDictionaryWriter writer, MessageVersion messageVersion)
