@@ -193,6 +193,7 @@ namespace GALBERIX.Monitoring.Utility.Repeated
             // includes the restored entries.
             ReadContentOfFileToMemory(SavePath);
             m_Thread = new IntervalActionThread(300, "IntervalSavePackagesThreadThread", new Action(SavePackages));
+            m_Thread.Start();
         }
 
         private void ReadContentOfFileToMemory(string path)

@@ -38,7 +38,7 @@ namespace GALBERIX.Monitoring.Utility.Tasks
         private static int m_QueueIndex = 0;
         private IFixedCollection<TaskBase> m_WaitingTasks;
         /// <summary>
-        /// Keyed by UniqueName so the enqueue modes below the direct mode can find an already
+        /// Keyed by UniqueName so the enqueue actions from ReplaceIfQueued on can find an already
         /// queued task by name; a duplicate key cannot be inserted.
         /// </summary>
         private class TaskCollection : FixedKeyedCollection<string, TaskBase>
@@ -61,6 +61,7 @@ namespace GALBERIX.Monitoring.Utility.Tasks
         }
 
         private int m_WorkThreadCount = 0;
+        private Thread m_DefaultThread;
         private object m_TaskLock = new object();
         
         public OptimizedTaskQueue()
@@ -77,9 +78,9 @@ namespace GALBERIX.Monitoring.Utility.Tasks
             ExecutionMode = executionMode;
             EnqueueAction = enqueueAction;
 
-            // Enqueue actions ordered at or after EnqueueDirectly allow duplicate names and use a
-            // plain list; earlier ones need the keyed collection.
-            if (EnqueueAction >= TaskEnqueueAction.EnqueueDirectly)
+            // EnqueueDirectly, AfterIfQueued and BeforeIfQueued allow duplicate names and use a
+            // plain list; ReplaceIfQueued and the actions after it need the keyed collection.
+            if (EnqueueAction < TaskEnqueueAction.ReplaceIfQueued)
             {
                 m_WaitingTasks = new FixedCollection<TaskBase>(-1);
             }
@@ -99,7 +100,7 @@ namespace GALBERIX.Monitoring.Utility.Tasks
             lock (m_TaskLock)
             {
                 bool enqueue = true;
-                if (EnqueueAction < TaskEnqueueAction.EnqueueDirectly)
+                if (EnqueueAction >= TaskEnqueueAction.ReplaceIfQueued)
                 {
                     string uniqueName = task.UniqueName;
                     TaskCollection taskCollection = m_WaitingTasks as TaskCollection;
@@ -200,9 +201,9 @@ namespace GALBERIX.Monitoring.Utility.Tasks
                 {
                     while (m_WaitingTasks.Count == 0)
                     {
-                        // Identifies the default thread by name, which works only if its managed
-                        // thread id is 1, since names come from ManagedThreadId.
-                        if (Thread.CurrentThread.Name == "OTQ_Thread_1")
+                        // Only the default thread, the one CreateThread(true) made, waits without
+                        // timeout.
+                        if (Thread.CurrentThread == m_DefaultThread)
                         {
                             Monitor.Wait(m_TaskLock);
                         }
@@ -267,6 +268,10 @@ namespace GALBERIX.Monitoring.Utility.Tasks
             Thread thread = new Thread(WaitingForTasks);
             thread.IsBackground = true;
             thread.Name = "OTQ_Thread_" + thread.ManagedThreadId;
+            if (isDefault)
+            {
+                m_DefaultThread = thread;
+            }
             UtilityLog.Current.DebugFormat(@"Thread {0} created in {1} as {2}.", 
                 thread.Name,Name,isDefault ? "default" : "assistant");
             return thread;
