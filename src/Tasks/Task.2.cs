@@ -32,7 +32,7 @@ namespace GALBERIX.Monitoring.Utility.Tasks
                 {
                     while (!this.IsFinished)
                     {
-                        if (!Monitor.Wait(this.m_ResultLock, 3000))
+                        if (!Monitor.Wait(this.m_ResultLock, 3000) && !this.IsFinished)
                         {
                             if (this.Status == TaskStatus.Retrying)
                             {
