@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using GALBERIX.Monitoring.Utility.StatusMonitor;
+using Xunit;
+
+namespace GALBERIX.Monitoring.Utility.Tests
+{
+    public class StatusMonitorTests
+    {
+        private static void WaitFor(Func<bool> condition)
+        {
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
+        }
+
+        private static List<StatusChangedArgs<string>> Watch(StatusMonitor<string> monitor)
+        {
+            List<StatusChangedArgs<string>> changes = new List<StatusChangedArgs<string>>();
+            monitor.ObjectStatusChanged += (sender, e) => { lock (changes) { changes.Add(e); } };
+            return changes;
+        }
+
+        [Fact]
+        public void PassingChecksGiveOkayAndAMixGivesFault()
+        {
+            bool healthy = true;
+            using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => healthy, "host") { CheckInterval = TimeSpan.FromMilliseconds(50) })
+            {
+                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                monitor.Start();
+                WaitFor(() => changes.Count == 1);
+                Assert.Equal(ObjectStatus.Unknown, changes[0].OrginalStatus);
+                Assert.Equal(ObjectStatus.Okay, changes[0].CurrentStatus);
+                Assert.Equal("host", changes[0].Target);
+
+                healthy = false;
+                WaitFor(() => changes.Count == 2);
+                Assert.Equal(ObjectStatus.Fault, changes[1].CurrentStatus);
+                monitor.Stop();
+            }
+        }
+
+        [Fact]
+        public void CrashIsReportedOnlyAfterTheDelay()
+        {
+            using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => false, "host") { CheckInterval = TimeSpan.FromMilliseconds(50), ObjectCrashDelayTime = TimeSpan.FromMilliseconds(800) })
+            {
+                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                Stopwatch watch = Stopwatch.StartNew();
+                monitor.Start();
+                WaitFor(() => changes.Count == 1);
+
+                Assert.True(watch.ElapsedMilliseconds >= 950);
+                Assert.Equal(ObjectStatus.Crash, changes[0].CurrentStatus);
+                Assert.False(changes[0].IsRecoverInCrashDelayTime);
+            }
+        }
+
+        [Fact]
+        public void RecoveryWithinTheDelayIsFlaggedAndTheCrashDropped()
+        {
+            bool healthy = false;
+            int checks = 0;
+            using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => { Interlocked.Increment(ref checks); return healthy; }, "host") { CheckInterval = TimeSpan.FromMilliseconds(50), ObjectCrashDelayTime = TimeSpan.FromSeconds(2) })
+            {
+                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                monitor.Start();
+                WaitFor(() => checks >= 5);
+                Assert.Empty(changes);
+
+                healthy = true;
+                WaitFor(() => changes.Count == 1);
+                Assert.Equal(ObjectStatus.Crash, changes[0].OrginalStatus);
+                Assert.Equal(ObjectStatus.Fault, changes[0].CurrentStatus);
+                Assert.True(changes[0].IsRecoverInCrashDelayTime);
+
+                Thread.Sleep(2500);
+                Assert.DoesNotContain(changes, c => c.CurrentStatus == ObjectStatus.Crash);
+            }
+        }
+
+        [Fact]
+        public void TimeOutOperationReturnsAtItsTimeout()
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            TimeOutOperation.Run(() => Thread.Sleep(5000), TimeSpan.FromMilliseconds(200));
+            Assert.True(watch.ElapsedMilliseconds < 2000);
+
+            object seen = null;
+            TimeOutOperation.Run(state => seen = state, "done", TimeSpan.FromSeconds(5));
+            Assert.Equal("done", seen);
+        }
+
+        [Fact]
+        public void IntervalActionRepeatsUntilDisposed()
+        {
+            int runs = 0;
+            IntervalActionThread thread = new IntervalActionThread(1, "interval", () => Interlocked.Increment(ref runs));
+            thread.Start();
+            Thread.Sleep(2500);
+            Assert.Equal(3, runs);
+
+            thread.Dispose();
+            Thread.Sleep(1500);
+            Assert.Equal(3, runs);
+        }
+    }
+}
