@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
+using GALBERIX.Monitoring.Utility.Configurations;
+using GALBERIX.Monitoring.Utility.ExpressionHepler;
+using GALBERIX.Monitoring.Utility.Images;
 using GALBERIX.Monitoring.Utility.Repeated;
 using Xunit;
 
@@ -21,8 +26,110 @@ namespace GALBERIX.Monitoring.Utility.Tests
         public DateTime Timestamp { get; set; }
     }
 
+    [DataContract]
+    public class Station
+    {
+        [DataMember]
+        public int Id { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+    }
+
     public class HelperTests
     {
+        [Fact]
+        public void JsonRoundTripsAndHelpers()
+        {
+            Station station = (Station)UtilityHelper.FromJson(typeof(Station), UtilityHelper.ToJson(new Station { Id = 3, Name = "North" }));
+            Assert.Equal("North", station.Name);
+            Assert.Equal("{\"Id\":3,\"Name\":\"North\"}", Format.ToJson(station));
+
+            string json = UtilityHelper.ToNewtonJson(new[] { station, new Station { Id = 4, Name = "South" } });
+            Assert.Equal(new[] { "North", "South" }, UtilityHelper.DeserializeJsonToList<Station>(json).ConvertAll(s => s.Name));
+            Assert.Equal(3, UtilityHelper.DeserializeJsonToObject<Station>(UtilityHelper.ToNewtonJson(station)).Id);
+
+            Assert.Equal("a;c", UtilityHelper.JoinString(new object[] { "a", null, "b", "c" }.GetEnumerator(), s => s != "b", ";"));
+            Assert.Equal("a,b", UtilityHelper.JoinString(new[] { "a", "b" }.GetEnumerator()));
+            Assert.Equal(string.Empty, UtilityHelper.JoinString(null));
+
+            DateTime date = new DateTime(1900, 1, 2, 6, 0, 0);
+            Assert.Equal(TimeSpan.TicksPerDay + TimeSpan.TicksPerHour * 6, UtilityHelper.GetUpdateDateTicks(date));
+            Assert.Equal(date, UtilityHelper.GetUpdateDate(UtilityHelper.GetUpdateDateTicks(date)));
+        }
+
+        [Fact]
+        public void SaveFileWritesOnlyInsideTheRoot()
+        {
+            string path = UtilityHelper.SaveFile("alarm.wav", 1, new byte[] { 1, 2, 3 });
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            Assert.StartsWith(Path.GetFullPath(ApplicationServerConfiguration.Instance.RootPath), Path.GetFullPath(path));
+
+            Assert.Throws<ArgumentException>(() => UtilityHelper.SaveFile("../outside.wav", 1, new byte[] { 1 }));
+            Assert.Throws<ArgumentException>(() => UtilityHelper.SaveFile("/tmp/outside.wav", 1, new byte[] { 1 }));
+        }
+
+        [Fact]
+        public void ValidExpressionsAreAccepted()
+        {
+            RexExpression expression = new RexExpression();
+            Assert.True(expression.ValidateExpressionFormat("[1,2]+[3,4]"));
+            Assert.True(expression.ValidateExpressionFormat("([-1,2] * 2 + 3) / [5,6]"));
+            Assert.True(expression.ValidateExpressionFormat("[1,2]#3 > 5 AND [3,4] <= 1"));
+            Assert.True(expression.ValidateExpressionFormat(string.Empty));
+        }
+
+        [Fact]
+        public void MalformedExpressionsAreRefused()
+        {
+            RexExpression expression = new RexExpression();
+            Assert.False(expression.ValidateExpressionFormat("([1,2]+1"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2+1"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2][3,4]"));
+            Assert.False(expression.ValidateExpressionFormat("[1#2,3]+1"));
+            Assert.False(expression.ValidateExpressionFormat("#1+[1,2]"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2] + + 3"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2] 3"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2]+x"));
+        }
+
+        private static void WriteImage(string path, int size, Color color)
+        {
+            using (Bitmap image = new Bitmap(size, size))
+            {
+                using (Graphics graphics = Graphics.FromImage(image))
+                {
+                    graphics.Clear(color);
+                }
+                image.Save(path, ImageFormat.Png);
+            }
+        }
+
+        [Fact]
+        public void CombinedAndGreyedImagesAreWrittenUnderTheImageRoot()
+        {
+            string root = Path.GetFullPath(ApplicationServerConfiguration.Instance.ImageRootPath);
+            Directory.CreateDirectory(root);
+            WriteImage(Path.Combine(root, "Equipment.png"), 16, Color.Red);
+            WriteImage(Path.Combine(root, "Alarm.png"), 8, Color.Blue);
+            File.Delete(Path.Combine(root, "EquipmentAlarm.png"));
+            File.Delete(Path.Combine(root, "Equipment_dark.png"));
+
+            Assert.Equal("http://localhost/images/EquipmentAlarm.png", ImageCombiner.CheckCombinedImage("http://localhost/images/Equipment.png", "http://localhost/images/Alarm.png"));
+            using (Bitmap combined = new Bitmap(Path.Combine(root, "EquipmentAlarm.png")))
+            {
+                Assert.Equal(16, combined.Width);
+                Assert.Equal(Color.Red.ToArgb(), combined.GetPixel(1, 1).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), combined.GetPixel(10, 10).ToArgb());
+            }
+
+            Assert.Equal("http://localhost/images/Equipment_dark.png", ImageCombiner.CheckGrayImage("http://localhost/images/Equipment.png"));
+            using (Bitmap grey = new Bitmap(Path.Combine(root, "Equipment_dark.png")))
+            {
+                Assert.Equal(Color.FromArgb(76, 76, 76).ToArgb(), grey.GetPixel(1, 1).ToArgb());
+            }
+        }
+
         [Fact]
         public void RepeatedNotificationsAreSuppressedAndTheirCountsSaved()
         {
