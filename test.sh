@@ -22,4 +22,5 @@ if [ "$(psql_admin "SELECT 1 FROM pg_database WHERE datname = 'galberix'")" != "
     psql_admin "CREATE DATABASE galberix OWNER galberix"
 fi
 
+dotnet build examples/ConsoleHost
 MONO_IOMAP=all MONO_EVENTLOG_TYPE=local dotnet test tests/GALBERIX.Monitoring.Utility.Tests.csproj "$@"
