@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -201,14 +202,8 @@ namespace GALBERIX.Monitoring.Utility.Tests
         [Fact]
         public void AppSettingsPickTheSharedDispatcher()
         {
-            List<string> threads = new List<string>();
-            Handler<int> handler = item =>
-                {
-                    lock (threads)
-                    {
-                        threads.Add(Thread.CurrentThread.IsThreadPoolThread ? "pool" : Thread.CurrentThread.Name);
-                    }
-                };
+            ConcurrentQueue<string> threads = new ConcurrentQueue<string>();
+            Handler<int> handler = item => threads.Enqueue(Thread.CurrentThread.Name);
 
             IQueue<int> first = QueueFactory<int>.CreateQueue(1, "ccr-shared", "first", handler);
             IQueue<int> second = QueueFactory<int>.CreateQueue(3, "ccr-shared", "second", handler);
@@ -217,7 +212,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             first.Push(1);
             second.Push(2);
             WaitFor(() => threads.Count == 2);
-            Assert.Equal(new[] { "ccr-shared", "ccr-shared" }, threads);
+            Assert.Equal(new[] { "ccr-shared", "ccr-shared" }, threads.ToArray());
             Assert.True(GlobalDispatcher.Dispatchers.ContainsKey("ccr-shared"));
 
             Assert.Equal("ccr-domain", HandlingThread(string.Empty));

@@ -81,7 +81,33 @@ namespace GALBERIX.Monitoring.Utility.Tests
         public void Dispose()
         {
             Thread.CurrentPrincipal = m_Original;
-            HttpContext.Current = null;
+        }
+
+        /// <summary>
+        /// Runs ProcessRequest for a POSTed request in an application domain of its own: under Mono,
+        /// System.Web takes over the process's configuration once an HttpContext exists.
+        /// </summary>
+        private static bool RequestIsFlagged(string query, string form)
+        {
+            AppDomain domain = AppDomain.CreateDomain("web", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("query", query);
+                domain.SetData("form", form);
+                domain.DoCallBack(ProcessRequestInDomain);
+                return (bool)domain.GetData("attack");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void ProcessRequestInDomain()
+        {
+            AppDomain domain = AppDomain.CurrentDomain;
+            HttpContext.Current = new HttpContext(new FormRequest((string)domain.GetData("query"), (string)domain.GetData("form")));
+            domain.SetData("attack", ProcessRequestMothed.ProcessRequest());
         }
 
         private static void SignIn(string name, params string[] roles)
@@ -158,12 +184,9 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.True(ProcessRequestMothed.ProcessRequest(JObject.Parse("{\"name\":\"x'; drop table users\"}")));
             Assert.False(ProcessRequestMothed.ProcessRequest(JObject.Parse("{\"name\":\"station\"}")));
 
-            HttpContext.Current = new HttpContext(new FormRequest("id=5", "name=station"));
-            Assert.False(ProcessRequestMothed.ProcessRequest());
-            HttpContext.Current = new HttpContext(new FormRequest("id=5%20union%20select%201", "name=station"));
-            Assert.True(ProcessRequestMothed.ProcessRequest());
-            HttpContext.Current = new HttpContext(new FormRequest("id=5", "name=x%3Bdelete"));
-            Assert.True(ProcessRequestMothed.ProcessRequest());
+            Assert.False(RequestIsFlagged("id=5", "name=station"));
+            Assert.True(RequestIsFlagged("id=5%20union%20select%201", "name=station"));
+            Assert.True(RequestIsFlagged("id=5", "name=x%3Bdelete"));
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using GALBERIX.Monitoring.Utility.StatusMonitor;
@@ -14,10 +14,10 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
         }
 
-        private static List<StatusChangedArgs<string>> Watch(StatusMonitor<string> monitor)
+        private static ConcurrentQueue<StatusChangedArgs<string>> Watch(StatusMonitor<string> monitor)
         {
-            List<StatusChangedArgs<string>> changes = new List<StatusChangedArgs<string>>();
-            monitor.ObjectStatusChanged += (sender, e) => { lock (changes) { changes.Add(e); } };
+            ConcurrentQueue<StatusChangedArgs<string>> changes = new ConcurrentQueue<StatusChangedArgs<string>>();
+            monitor.ObjectStatusChanged += (sender, e) => changes.Enqueue(e);
             return changes;
         }
 
@@ -27,16 +27,17 @@ namespace GALBERIX.Monitoring.Utility.Tests
             bool healthy = true;
             using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => healthy, "host") { CheckInterval = TimeSpan.FromMilliseconds(50) })
             {
-                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 monitor.Start();
                 WaitFor(() => changes.Count == 1);
-                Assert.Equal(ObjectStatus.Unknown, changes[0].OrginalStatus);
-                Assert.Equal(ObjectStatus.Okay, changes[0].CurrentStatus);
-                Assert.Equal("host", changes[0].Target);
+                StatusChangedArgs<string> okay = changes.ToArray()[0];
+                Assert.Equal(ObjectStatus.Unknown, okay.OrginalStatus);
+                Assert.Equal(ObjectStatus.Okay, okay.CurrentStatus);
+                Assert.Equal("host", okay.Target);
 
                 healthy = false;
                 WaitFor(() => changes.Count == 2);
-                Assert.Equal(ObjectStatus.Fault, changes[1].CurrentStatus);
+                Assert.Equal(ObjectStatus.Fault, changes.ToArray()[1].CurrentStatus);
                 monitor.Stop();
             }
         }
@@ -46,14 +47,15 @@ namespace GALBERIX.Monitoring.Utility.Tests
         {
             using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => false, "host") { CheckInterval = TimeSpan.FromMilliseconds(50), ObjectCrashDelayTime = TimeSpan.FromMilliseconds(800) })
             {
-                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 Stopwatch watch = Stopwatch.StartNew();
                 monitor.Start();
                 WaitFor(() => changes.Count == 1);
 
                 Assert.True(watch.ElapsedMilliseconds >= 950);
-                Assert.Equal(ObjectStatus.Crash, changes[0].CurrentStatus);
-                Assert.False(changes[0].IsRecoverInCrashDelayTime);
+                StatusChangedArgs<string> crash = changes.ToArray()[0];
+                Assert.Equal(ObjectStatus.Crash, crash.CurrentStatus);
+                Assert.False(crash.IsRecoverInCrashDelayTime);
             }
         }
 
@@ -64,16 +66,17 @@ namespace GALBERIX.Monitoring.Utility.Tests
             int checks = 0;
             using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => { Interlocked.Increment(ref checks); return healthy; }, "host") { CheckInterval = TimeSpan.FromMilliseconds(50), ObjectCrashDelayTime = TimeSpan.FromSeconds(2) })
             {
-                List<StatusChangedArgs<string>> changes = Watch(monitor);
+                ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 monitor.Start();
                 WaitFor(() => checks >= 5);
                 Assert.Empty(changes);
 
                 healthy = true;
                 WaitFor(() => changes.Count == 1);
-                Assert.Equal(ObjectStatus.Crash, changes[0].OrginalStatus);
-                Assert.Equal(ObjectStatus.Fault, changes[0].CurrentStatus);
-                Assert.True(changes[0].IsRecoverInCrashDelayTime);
+                StatusChangedArgs<string> recovery = changes.ToArray()[0];
+                Assert.Equal(ObjectStatus.Crash, recovery.OrginalStatus);
+                Assert.Equal(ObjectStatus.Fault, recovery.CurrentStatus);
+                Assert.True(recovery.IsRecoverInCrashDelayTime);
 
                 Thread.Sleep(2500);
                 Assert.DoesNotContain(changes, c => c.CurrentStatus == ObjectStatus.Crash);

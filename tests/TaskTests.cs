@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -87,15 +88,15 @@ namespace GALBERIX.Monitoring.Utility.Tests
         {
             TaskScheduler scheduler = new TaskScheduler(() => new OptimizedTaskQueue { MaxRetryCount = 2 });
             Task<int> task = new Task<int>(() => { throw new InvalidOperationException("broken"); });
-            List<TaskStatus> statuses = new List<TaskStatus>();
-            task.StatusChanged += (s, e) => statuses.Add(e.CurrentStatus);
+            ConcurrentQueue<TaskStatus> statuses = new ConcurrentQueue<TaskStatus>();
+            task.StatusChanged += (s, e) => statuses.Enqueue(e.CurrentStatus);
             task.Post(scheduler);
 
             WaitFor(() => statuses.Count == 4);
             Assert.Equal(TaskStatus.CastAway, task.Status);
             Assert.Equal(2, task.RetryCount);
             Assert.Equal("broken", task.FaultException.Message);
-            Assert.Equal(new List<TaskStatus> { TaskStatus.WaitingToRun, TaskStatus.Running, TaskStatus.Retrying, TaskStatus.CastAway }, statuses);
+            Assert.Equal(new[] { TaskStatus.WaitingToRun, TaskStatus.Running, TaskStatus.Retrying, TaskStatus.CastAway }, statuses.ToArray());
             Assert.Throws<InvalidOperationException>(() => task.Result);
         }
 
