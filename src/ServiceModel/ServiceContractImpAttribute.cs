@@ -11,18 +11,23 @@ namespace GALBERIX.Monitoring.Service.Core
     /// error header into a ServiceException; a service reads the user header, validates the token
     /// and writes its errors into the error header.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface)]
     public class ServiceContractImpAttribute : Attribute, IEndpointBehavior
     {
         public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
         {
         }
 
+        /// <summary>
+        /// Adds the client's message inspector.
+        /// </summary>
         public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
         {
             clientRuntime.MessageInspectors.Add(new ClientMessageInspector());
         }
 
+        /// <summary>
+        /// Adds the service's message inspector and its error handler, made with the service's type.
+        /// </summary>
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
             endpointDispatcher.DispatchRuntime.MessageInspectors.Add(new ServerMessageInspector());
