@@ -44,11 +44,6 @@ namespace GALBERIX.Monitoring.Utility.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
-        }
-
         private static void Push(IQueue<int> queue, int count)
         {
             for (int i = 0; i < count; i++)
@@ -102,7 +97,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
 
             queue.Activate();
             queue.Push(2);
-            WaitFor(() => Handled == 3);
+            Wait.For(() => Handled == 3);
             Assert.Equal(0, queue.PortItemCount);
             queue.Dispose();
         }
@@ -124,13 +119,13 @@ namespace GALBERIX.Monitoring.Utility.Tests
             IQueue<int> exclusive = QueueFactory<int>.CreateQueue(4, "ccr-exclusive", handler);
             exclusive.ActivateExclusive();
             Push(exclusive, 8);
-            WaitFor(() => Handled == 8);
+            Wait.For(() => Handled == 8);
             Assert.Equal(1, most);
 
             IQueue<int> concurrent = QueueFactory<int>.CreateQueue(4, "ccr-concurrent", handler);
             concurrent.Activate();
             Push(concurrent, 8);
-            WaitFor(() => Handled == 16);
+            Wait.For(() => Handled == 16);
             Assert.True(most > 1);
         }
 
@@ -154,7 +149,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Equal(3, queue.QueueItemCount);
 
             queue.Resume();
-            WaitFor(() => Handled == 3);
+            Wait.For(() => Handled == 3);
         }
 
         [Fact]
@@ -166,7 +161,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Push(discard, 5);
             Assert.Equal(2, discard.QueueItemCount);
             discard.Resume();
-            WaitFor(() => Handled == 2);
+            Wait.For(() => Handled == 2);
 
             IQueue<int> throttle = QueueFactory<int>.CreateQueue(2, "ccr-depth", Handle, TaskExecutionPolicy.ConstrainQueueDepthThrottleExecution, 1);
             throttle.Activate();
@@ -177,7 +172,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.False(poster.Join(300));
             throttle.Resume();
             Assert.True(poster.Join(5000));
-            WaitFor(() => Handled == 4);
+            Wait.For(() => Handled == 4);
             Thread.Sleep(200);
             Assert.Equal(4, Handled);
         }
@@ -188,7 +183,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             IQueue<int> discard = QueueFactory<int>.CreateQueue(2, "ccr-rate", Handle, TaskExecutionPolicy.ConstrainSchedulingRateDiscardTasks, 3D);
             discard.Activate();
             Push(discard, 10);
-            WaitFor(() => Handled == 3);
+            Wait.For(() => Handled == 3);
             Assert.Equal(3D, discard.CurrentSchedulingRate);
 
             IQueue<int> throttle = QueueFactory<int>.CreateQueue(2, "ccr-rate", Handle, TaskExecutionPolicy.ConstrainSchedulingRateThrottleExecution, 5D);
@@ -196,7 +191,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Stopwatch watch = Stopwatch.StartNew();
             Push(throttle, 10);
             Assert.True(watch.ElapsedMilliseconds >= 900);
-            WaitFor(() => Handled == 13);
+            Wait.For(() => Handled == 13);
         }
 
         [Fact]
@@ -211,7 +206,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             second.Activate();
             first.Push(1);
             second.Push(2);
-            WaitFor(() => threads.Count == 2);
+            Wait.For(() => threads.Count == 2);
             Assert.Equal(new[] { "ccr-shared", "ccr-shared" }, threads.ToArray());
             Assert.True(GlobalDispatcher.Dispatchers.ContainsKey("ccr-shared"));
 

@@ -9,11 +9,6 @@ namespace GALBERIX.Monitoring.Utility.Tests
 {
     public class StatusMonitorTests
     {
-        private static void WaitFor(Func<bool> condition)
-        {
-            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
-        }
-
         private static ConcurrentQueue<StatusChangedArgs<string>> Watch(StatusMonitor<string> monitor)
         {
             ConcurrentQueue<StatusChangedArgs<string>> changes = new ConcurrentQueue<StatusChangedArgs<string>>();
@@ -29,14 +24,14 @@ namespace GALBERIX.Monitoring.Utility.Tests
             {
                 ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 monitor.Start();
-                WaitFor(() => changes.Count == 1);
+                Wait.For(() => changes.Count == 1);
                 StatusChangedArgs<string> okay = changes.ToArray()[0];
                 Assert.Equal(ObjectStatus.Unknown, okay.OrginalStatus);
                 Assert.Equal(ObjectStatus.Okay, okay.CurrentStatus);
                 Assert.Equal("host", okay.Target);
 
                 healthy = false;
-                WaitFor(() => changes.Count == 2);
+                Wait.For(() => changes.Count == 2);
                 Assert.Equal(ObjectStatus.Fault, changes.ToArray()[1].CurrentStatus);
                 monitor.Stop();
             }
@@ -50,7 +45,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
                 ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 Stopwatch watch = Stopwatch.StartNew();
                 monitor.Start();
-                WaitFor(() => changes.Count == 1);
+                Wait.For(() => changes.Count == 1);
 
                 Assert.True(watch.ElapsedMilliseconds >= 950);
                 StatusChangedArgs<string> crash = changes.ToArray()[0];
@@ -68,11 +63,11 @@ namespace GALBERIX.Monitoring.Utility.Tests
             {
                 ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 monitor.Start();
-                WaitFor(() => checks >= 5);
+                Wait.For(() => checks >= 5);
                 Assert.Empty(changes);
 
                 healthy = true;
-                WaitFor(() => changes.Count == 1);
+                Wait.For(() => changes.Count == 1);
                 StatusChangedArgs<string> recovery = changes.ToArray()[0];
                 Assert.Equal(ObjectStatus.Crash, recovery.OrginalStatus);
                 Assert.Equal(ObjectStatus.Fault, recovery.CurrentStatus);

@@ -14,11 +14,6 @@ namespace GALBERIX.Monitoring.Utility.Tests
 {
     public class TaskTests
     {
-        private static void WaitFor(Func<bool> condition)
-        {
-            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
-        }
-
         /// <summary>
         /// Holds the queue's worker with a first task, posts one task a label (its UniqueName is the
         /// label's first letter), releases the worker and returns the labels in the order they ran.
@@ -29,13 +24,13 @@ namespace GALBERIX.Monitoring.Utility.Tests
             ManualResetEvent gate = new ManualResetEvent(false);
             Task holder = new Task(() => gate.WaitOne()) { UniqueName = "holder" };
             holder.Post(scheduler);
-            WaitFor(() => holder.Status == TaskStatus.Running);
+            Wait.For(() => holder.Status == TaskStatus.Running);
 
             List<string> ran = new List<string>();
             List<Task> tasks = labels.Select(label => new Task(() => { lock (ran) { ran.Add(label); } }) { UniqueName = label.Substring(0, 1) }).ToList();
             tasks.ForEach(t => t.Post(scheduler));
             gate.Set();
-            WaitFor(() => tasks.All(t => t.IsFinished));
+            Wait.For(() => tasks.All(t => t.IsFinished));
             return ran;
         }
 
@@ -70,7 +65,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Equal(TaskStatus.WaitingToRun, first.Status);
             Assert.Equal(TaskStatus.Invalid, second.Status);
             gate.Set();
-            WaitFor(() => first.Status == TaskStatus.RanToCompletion);
+            Wait.For(() => first.Status == TaskStatus.RanToCompletion);
         }
 
         [Fact]
@@ -92,7 +87,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             task.StatusChanged += (s, e) => statuses.Enqueue(e.CurrentStatus);
             task.Post(scheduler);
 
-            WaitFor(() => statuses.Count == 4);
+            Wait.For(() => statuses.Count == 4);
             Assert.Equal(TaskStatus.CastAway, task.Status);
             Assert.Equal(2, task.RetryCount);
             Assert.Equal("broken", task.FaultException.Message);
@@ -113,11 +108,11 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Task next = new Task(() => { });
             running.Post(scheduler);
             next.Post(scheduler);
-            WaitFor(() => running.Status == TaskStatus.Running);
+            Wait.For(() => running.Status == TaskStatus.Running);
             running.Cancel();
 
             Assert.Equal(TaskStatus.Canceled, running.Status);
-            WaitFor(() => next.Status == TaskStatus.RanToCompletion);
+            Wait.For(() => next.Status == TaskStatus.RanToCompletion);
         }
 
         [Fact]
@@ -128,7 +123,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             List<Task> tasks = new[] { 1, 2, 1 }.Select(type => new Task(() => { }) { TaskType = type }).ToList();
             tasks.ForEach(t => t.Post(scheduler));
 
-            WaitFor(() => tasks.All(t => t.Status == TaskStatus.RanToCompletion));
+            Wait.For(() => tasks.All(t => t.Status == TaskStatus.RanToCompletion));
             Assert.Equal(2, created);
         }
 
@@ -143,7 +138,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             tasks.ForEach(t => t.Post(scheduler));
             gate.Set();
 
-            WaitFor(() => tasks.All(t => t.IsFinished));
+            Wait.For(() => tasks.All(t => t.IsFinished));
             Assert.True(threads.Count > 1);
         }
 
@@ -156,7 +151,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Task task = new Task(() => ranAt = watch.ElapsedMilliseconds);
             executor.Execute(TimeSpan.FromMilliseconds(300), task);
 
-            WaitFor(() => task.IsFinished);
+            Wait.For(() => task.IsFinished);
             Assert.True(ranAt >= 300);
             Assert.Throws<ArgumentException>(() => executor.Execute(DateTime.Now.AddSeconds(-1), new Task(() => { })));
         }
@@ -167,12 +162,12 @@ namespace GALBERIX.Monitoring.Utility.Tests
             TaskScheduler scheduler = new TaskScheduler(() => new OptimizedTaskQueue());
             Task first = new Task(() => { });
             first.Post(scheduler);
-            WaitFor(() => first.IsFinished);
+            Wait.For(() => first.IsFinished);
 
             Thread.Sleep(TimeSpan.FromSeconds(65));
             Task second = new Task(() => { });
             second.Post(scheduler);
-            WaitFor(() => second.IsFinished);
+            Wait.For(() => second.IsFinished);
         }
     }
 }
