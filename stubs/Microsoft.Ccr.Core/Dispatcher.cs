@@ -311,11 +311,12 @@ namespace Microsoft.Ccr.Core
                     }
 
                     TimeSpan wait = TimeSpan.Zero;
+                    double rate = ratePolicy ? this.CurrentSchedulingRate : 0D;
                     if (depthPolicy && this.m_Tasks.Count >= this.MaximumQueueDepth)
                     {
                         wait = Timeout.InfiniteTimeSpan;
                     }
-                    else if (ratePolicy && this.CurrentSchedulingRate > 0 && this.CurrentSchedulingRate + 1 > this.MaximumSchedulingRate)
+                    else if (rate > 0 && rate + 1 > this.MaximumSchedulingRate)
                     {
                         wait = this.m_Scheduled.Peek().AddSeconds(1) - DateTime.UtcNow;
                         if (wait <= TimeSpan.Zero)
