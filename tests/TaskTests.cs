@@ -72,10 +72,18 @@ namespace GALBERIX.Monitoring.Utility.Tests
         public void ResultReturnsTheValue()
         {
             TaskScheduler scheduler = new TaskScheduler(() => new OptimizedTaskQueue());
-            Task<int> task = new Task<int>(() => { Thread.Sleep(100); return 6 * 7; });
+            Task<int> task = new Task<int>(() => { Thread.Sleep(150); return 6 * 7; });
+            Stopwatch watch = Stopwatch.StartNew();
             task.Post(scheduler);
+            int otherResult = 0;
+            Thread reader = new Thread(() => otherResult = task.Result);
+            reader.Start();
 
+            // Every waiting reader gets the value as soon as the task has run to completion.
             Assert.Equal(42, task.Result);
+            reader.Join();
+            Assert.Equal(42, otherResult);
+            Assert.InRange(watch.ElapsedMilliseconds, 150, 1000);
         }
 
         [Fact]
@@ -93,6 +101,17 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Equal("broken", task.FaultException.Message);
             Assert.Equal(new[] { TaskStatus.WaitingToRun, TaskStatus.Running, TaskStatus.Retrying, TaskStatus.CastAway }, statuses.ToArray());
             Assert.Throws<InvalidOperationException>(() => task.Result);
+
+            // Without retries the task goes from Running to CastAway, reported once.
+            scheduler = new TaskScheduler(() => new OptimizedTaskQueue { MaxRetryCount = 0 });
+            task = new Task<int>(() => { throw new InvalidOperationException("broken"); });
+            ConcurrentQueue<TaskStatusChangedEventArgs> changes = new ConcurrentQueue<TaskStatusChangedEventArgs>();
+            task.StatusChanged += (s, e) => changes.Enqueue(e);
+            task.Post(scheduler);
+
+            Wait.For(() => task.IsFinished);
+            Thread.Sleep(100);
+            Assert.Equal(new[] { "Created>WaitingToRun", "WaitingToRun>Running", "Running>CastAway" }, changes.Select(e => e.OrginalStatus + ">" + e.CurrentStatus));
         }
 
         [Fact]
@@ -105,10 +124,16 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Throws<InvalidOperationException>(() => created.Post(scheduler));
 
             Task running = new Task(() => Thread.Sleep(Timeout.Infinite));
+            Task queued = new Task(() => { });
             Task next = new Task(() => { });
             running.Post(scheduler);
+            queued.Post(scheduler);
             next.Post(scheduler);
             Wait.For(() => running.Status == TaskStatus.Running);
+            ConcurrentQueue<TaskStatusChangedEventArgs> changes = new ConcurrentQueue<TaskStatusChangedEventArgs>();
+            queued.StatusChanged += (s, e) => changes.Enqueue(e);
+            queued.Cancel();
+            Assert.Equal(new[] { "WaitingToRun>Canceled" }, changes.Select(e => e.OrginalStatus + ">" + e.CurrentStatus));
             running.Cancel();
 
             Assert.Equal(TaskStatus.Canceled, running.Status);

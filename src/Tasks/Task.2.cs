@@ -16,12 +16,14 @@ namespace GALBERIX.Monitoring.Utility.Tasks
         public Task(Func<TResult> func)
         {
             this.m_Operation = func;
+            this.StatusChanged += this.PulseResultReaders;
         }
 
         public Task(Func<object, TResult> func, object state)
         {
             this.m_Operation = func;
             this.State = state;
+            this.StatusChanged += this.PulseResultReaders;
         }
 
         public TResult Result
@@ -74,10 +76,20 @@ namespace GALBERIX.Monitoring.Utility.Tasks
                     this.m_Operation as Func<object, TResult>;
                 this.m_Result = funcWithState(this.State);
             }
+        }
 
-            lock (this.m_ResultLock)
+        /// <summary>
+        /// Wakes the readers of <see cref="Result"/> once the task is finished, which the queue
+        /// marks only after <see cref="RunImpl"/> has returned.
+        /// </summary>
+        private void PulseResultReaders(object sender, TaskStatusChangedEventArgs e)
+        {
+            if (TaskBase.IsFinishedStatus(e.CurrentStatus))
             {
-                Monitor.Pulse(this.m_ResultLock);
+                lock (this.m_ResultLock)
+                {
+                    Monitor.PulseAll(this.m_ResultLock);
+                }
             }
         }
     }

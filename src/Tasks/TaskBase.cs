@@ -123,7 +123,7 @@ namespace GALBERIX.Monitoring.Utility.Tasks
         {
             TaskStatus orginalStatus = (TaskStatus)Interlocked.CompareExchange(ref this.m_Status, (int)value, (int)comparand);
 
-            if (orginalStatus != value)
+            if (orginalStatus == comparand && orginalStatus != value)
             {
                 this.FireStatusChangedEvent(value, orginalStatus);
             }
