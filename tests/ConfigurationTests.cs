@@ -31,6 +31,15 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Equal(2, config.CultureMappings.Count);
             Assert.Equal("ConfigService", config.StartingServices[0].ServiceName);
             Assert.Single(config.StartingServices);
+
+            // A writable copy gives back what is set on it, normalised by the setter.
+            config = (ApplicationServerConfiguration)ConfigurationManager.OpenExeConfiguration(typeof(ConfigurationTests).Assembly.Location).GetSection("applicationServer");
+            Assert.Equal("http://localhost/galberix/", config.RootUrl);
+            Assert.Equal("./files\\app_data\\", config.AppDataPath);
+            config.RootUrl = "http://example.test/moved";
+            config.RootPath = "./moved";
+            Assert.Equal("http://example.test/moved/", config.RootUrl);
+            Assert.Equal("./moved\\app_data\\", config.AppDataPath);
         }
 
         [Fact]

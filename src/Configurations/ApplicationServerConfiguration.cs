@@ -56,9 +56,7 @@ namespace GALBERIX.Monitoring.Utility.Configurations
                 }
                 return m_ServerAuthToken;
             }
-            // The setter writes the section but leaves the cached field alone, so once a non-empty
-            // value has been read the getter keeps returning the old one.
-            set { this["serverAuthToken"] = value; }
+            set { this["serverAuthToken"] = value; m_ServerAuthToken = null; }
         }
 
         [ConfigurationProperty("maxConcurrentUsers")]
@@ -72,7 +70,7 @@ namespace GALBERIX.Monitoring.Utility.Configurations
                 }
                 return m_MaxConcurrentUsers;
             }
-            set { this["maxConcurrentUsers"] = value; }
+            set { this["maxConcurrentUsers"] = value; m_MaxConcurrentUsers = null; }
         }
         [ConfigurationProperty("rootPath")]
         public string RootPath
@@ -90,7 +88,7 @@ namespace GALBERIX.Monitoring.Utility.Configurations
             }
             // Normalised here as well, so values written and values read share one
             // trailing-separator form.
-            set { this["rootPath"] = CheckPath(value); }
+            set { this["rootPath"] = CheckPath(value); m_RootPath = null; }
         }
 
         [ConfigurationProperty("rootUrl")]
@@ -106,7 +104,7 @@ namespace GALBERIX.Monitoring.Utility.Configurations
                 }
                 return m_RootUrl;
             }
-            set { this["rootUrl"] = CheckUrl(value); }
+            set { this["rootUrl"] = CheckUrl(value); m_RootUrl = null; }
         }
 
         [ConfigurationProperty("mapVersion")]
