@@ -50,9 +50,9 @@ namespace GALBERIX.Monitoring.Utility
                 ++this.m_sequenceNumber;
                 if (this.m_sequenceNumber % 65536 == 0)
                     this.m_sequenceNumber = 1;
-            }
 
-            return (ushort)this.m_sequenceNumber;
+                return (ushort)this.m_sequenceNumber;
+            }
         }
 
         /// <summary>

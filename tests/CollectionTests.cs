@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using GALBERIX.Monitoring.Utility.Collections;
 using GALBERIX.Monitoring.Utility.ObjectPool;
 using QueueSender;
@@ -161,6 +162,20 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.Equal(1, generator.Gennerate());
             generator.Reset();
             Assert.Equal(0, generator.SequenceNumber);
+
+            // Callers on several threads each get their own number.
+            List<ushort> numbers = new List<ushort>();
+            List<Thread> threads = Enumerable.Range(0, 3).Select(i => new Thread(() =>
+            {
+                ushort[] own = Enumerable.Range(0, 20000).Select(n => generator.Gennerate()).ToArray();
+                lock (numbers)
+                {
+                    numbers.AddRange(own);
+                }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Equal(60000, numbers.Distinct().Count());
         }
     }
 }
