@@ -91,6 +91,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.False(expression.ValidateExpressionFormat("[1,2] + + 3"));
             Assert.False(expression.ValidateExpressionFormat("[1,2] 3"));
             Assert.False(expression.ValidateExpressionFormat("[1,2]+x"));
+            Assert.False(expression.ValidateExpressionFormat("[1,2]+[99999999999,1]"));
         }
 
         private static void WriteImage(string path, int size, Color color)
@@ -122,6 +123,9 @@ namespace GALBERIX.Monitoring.Utility.Tests
                 Assert.Equal(Color.Red.ToArgb(), combined.GetPixel(1, 1).ToArgb());
                 Assert.Equal(Color.Blue.ToArgb(), combined.GetPixel(10, 10).ToArgb());
             }
+
+            // Nothing to combine with a missing status image: the object image is shown as it is.
+            Assert.Equal("http://localhost/images/Equipment.png", ImageCombiner.CheckCombinedImage("http://localhost/images/Equipment.png", "http://localhost/images/Missing.png"));
 
             Assert.Equal("http://localhost/images/Equipment_dark.png", ImageCombiner.CheckGrayImage("http://localhost/images/Equipment.png"));
             using (Bitmap grey = new Bitmap(Path.Combine(root, "Equipment_dark.png")))

@@ -265,9 +265,13 @@ namespace GALBERIX.Monitoring.Utility.ExpressionHepler
                     return false;
                 }
 
-                // int.Parse throws on a value outside int, rather than returning false.
-                int startValue = int.Parse(startId.Trim().Substring(1, startId.Length - 1));
-                int endValue = int.Parse(endId.Trim().Substring(0, endId.Length - 1));
+                int startValue;
+                int endValue;
+                if (!int.TryParse(startId.Trim().Substring(1, startId.Length - 1), out startValue)
+                    || !int.TryParse(endId.Trim().Substring(0, endId.Length - 1), out endValue))
+                {
+                    return false;
+                }
             }
 
             return true;

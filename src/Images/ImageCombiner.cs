@@ -58,12 +58,17 @@ namespace GALBERIX.Monitoring.Utility.Images
                             // 合并图片
                             CombineImage(imageFile, amtMarkImage, newImageFile);
                         }
+                        else
+                        {
+                            result = configObjectImageUrl;
+                        }
                     }
                 }
             }
             catch (Exception exception)
             {
                 ExceptionManager.LogException(LoggerType.ApplicationServer, "ImageCombiner CheckCombinedImage throw exception:{0} StackTrace:{1}", exception.Message, exception.StackTrace);
+                result = configObjectImageUrl;
             }
 
             return result;
