@@ -196,6 +196,11 @@ namespace GALBERIX.Monitoring.Utility.Tests
             string encoded = filter.MyEncodeInputString("select name");
             Assert.Equal("[select] name", encoded);
             Assert.Equal("select name", filter.MyDecodeOutputString(encoded));
+            Assert.Equal("[restore] [or] [backup]", filter.MyEncodeInputString("restore or backup"));
+            foreach (string input in new[] { "restore or backup", "price*qty", "red or blue or green" })
+            {
+                Assert.Equal(input, filter.MyDecodeOutputString(filter.MyEncodeInputString(input)));
+            }
             Assert.Equal("abc", filter.CheckStringLength("  abcdef ", 3));
         }
     }

@@ -363,11 +363,7 @@ namespace GALBERIX.Monitoring.Utility.Security
                     string str = "\\b(" + myQuery + ")\\b";
                     System.Text.RegularExpressions.Regex Regex = new System.Text.RegularExpressions.Regex(str, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-                    System.Text.RegularExpressions.MatchCollection Matches = Regex.Matches(inputString);
-                    for (int i = 0; i < Matches.Count; i++)
-                    {
-                        inputString = inputString.Replace(Matches[i].Value, "[" + Matches[i].Value + "]");
-                    }
+                    inputString = Regex.Replace(inputString, "[$0]");
                 }
             }
             catch
@@ -385,7 +381,7 @@ namespace GALBERIX.Monitoring.Utility.Security
             {
                 if (outputstring != null && outputstring != string.Empty)
                 {
-                    string str = "\\[\\b(" + myQuery + ")\\b\\]";
+                    string str = "\\[(" + myQuery + ")\\]";
                     System.Text.RegularExpressions.Regex Regex = new System.Text.RegularExpressions.Regex(str, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                     System.Text.RegularExpressions.MatchCollection Matches = Regex.Matches(outputstring);
