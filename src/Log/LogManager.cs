@@ -28,10 +28,9 @@ namespace GALBERIX.Monitoring.Utility.Log
                 {
                     loggers.Add(logTypeName, new Logger(log4net.LogManager.GetLogger(logTypeName)));
                 }
-            }
 
-            // Read outside the lock; entries are only ever added, never removed.
-            return loggers[logTypeName];
+                return loggers[logTypeName];
+            }
         }
     }
 }

@@ -6,8 +6,7 @@ namespace GALBERIX.Monitoring.Utility.Log
     public static class SysLogManager
     {
         /// <summary>
-        /// The dictionary has no lock, so calls from several threads at once can corrupt it or add
-        /// the same source twice.
+        /// Read and written only under its own lock.
         /// </summary>
         private static Dictionary<string, EventLog> m_loggers = new Dictionary<string, EventLog>();
 
@@ -22,13 +21,16 @@ namespace GALBERIX.Monitoring.Utility.Log
 
             EventLog logger = null;
 
-            if (!m_loggers.TryGetValue(eventSourceName, out logger))
+            lock (m_loggers)
             {
-                // One EventLog instance per source is reused for all later calls and is never
-                // disposed.
-                logger = new EventLog();
-                logger.Source = eventSourceName;
-                m_loggers.Add(eventSourceName, logger);
+                if (!m_loggers.TryGetValue(eventSourceName, out logger))
+                {
+                    // One EventLog instance per source is reused for all later calls and is never
+                    // disposed.
+                    logger = new EventLog();
+                    logger.Source = eventSourceName;
+                    m_loggers.Add(eventSourceName, logger);
+                }
             }
             return logger;
         }
