@@ -22,6 +22,13 @@ namespace GALBERIX.Monitoring.Utility.Tests
         void Fail(string message);
     }
 
+    [ServiceContract]
+    public interface ILoginService
+    {
+        [OperationContract(Action = "http://tempuri.org/IAuthorityService/Login", ReplyAction = "*")]
+        string Login();
+    }
+
     public class EchoService : IEchoService
     {
         public static int Calls;
@@ -130,6 +137,11 @@ namespace GALBERIX.Monitoring.Utility.Tests
             IEchoService second = ChannelPool.Pop<IEchoService>(ProtocolType.BasicHttpBinding, EchoHost.HttpUrl);
             Assert.Equal("welcome", second.Login());
             ChannelPool.Push((ICommunicationObject)second);
+
+            // Another contract on the same protocol and url gets a factory of its own.
+            ILoginService login = ChannelPool.Pop<ILoginService>(ProtocolType.BasicHttpBinding, EchoHost.HttpUrl);
+            Assert.Equal("welcome", login.Login());
+            ChannelPool.Push((ICommunicationObject)login);
         }
 
         [Fact]

@@ -17,6 +17,7 @@ namespace GALBERIX.Monitoring.Utility.Security
         private Dictionary<string, UserOnline> m_CacheManager = new Dictionary<string, UserOnline>();
         private Timer m_CheckTimer;
         private static UserCacheManager m_Instance;
+        private static object m_Sync = new object();
         private static UserOnline m_VirtualUser;
 
         private UserCacheManager()
@@ -35,7 +36,13 @@ namespace GALBERIX.Monitoring.Utility.Security
             {
                 if (m_Instance == null)
                 {
-                    m_Instance = new UserCacheManager();
+                    lock (m_Sync)
+                    {
+                        if (m_Instance == null)
+                        {
+                            m_Instance = new UserCacheManager();
+                        }
+                    }
                 }
                 return m_Instance;
             }
@@ -45,19 +52,27 @@ namespace GALBERIX.Monitoring.Utility.Security
         {
             get
             {
-                string userName = System.Threading.Thread.CurrentPrincipal.Identity.Name;
-                if (!string.IsNullOrEmpty(userName) && m_CacheManager.ContainsKey(userName))
+                this.m_Locker.EnterReadLock();
+                try
                 {
-                    return m_CacheManager[userName];
+                    string userName = System.Threading.Thread.CurrentPrincipal.Identity.Name;
+                    if (!string.IsNullOrEmpty(userName) && m_CacheManager.ContainsKey(userName))
+                    {
+                        return m_CacheManager[userName];
+                    }
+                    userName = Thread.CurrentPrincipal.Identity.Name;
+                    if (!string.IsNullOrEmpty(userName) && m_CacheManager.ContainsKey(userName))
+                    {
+                        return m_CacheManager[userName];
+                    }
+                    else
+                    {
+                        return UserCacheManager.m_VirtualUser;
+                    }
                 }
-                userName = Thread.CurrentPrincipal.Identity.Name;
-                if (!string.IsNullOrEmpty(userName) && m_CacheManager.ContainsKey(userName))
+                finally
                 {
-                    return m_CacheManager[userName];
-                }
-                else
-                {
-                    return UserCacheManager.m_VirtualUser;
+                    this.m_Locker.ExitReadLock();
                 }
             }
         }
@@ -108,6 +123,7 @@ namespace GALBERIX.Monitoring.Utility.Security
         public UserOnline GetUser(string token)
         {
             UserOnline user = null;
+            this.m_Locker.EnterReadLock();
             try
             {
                 user = this.m_CacheManager[token];
@@ -117,21 +133,25 @@ namespace GALBERIX.Monitoring.Utility.Security
             {
                 user = UserCacheManager.m_VirtualUser;
             }
+            finally
+            {
+                this.m_Locker.ExitReadLock();
+            }
             return user;
         }
         
         public void AddUser(UserOnline user)
         {
-            if (!this.RepeatLogin)
-            {
-                List<UserOnline> users = this.GetOnlineUsers();
-                UserOnline olduser = users.Find(o => o.LogonId == user.LogonId && o.BusinessModuleType == user.BusinessModuleType);
-                if (olduser != null) this.RemoveUser(olduser.Token);
-            }
             this.m_Locker.EnterWriteLock();
             try
             {
-                this.m_CacheManager.Add(user.Token, user);
+                if (!this.RepeatLogin)
+                {
+                    List<UserOnline> users = new List<UserOnline>(this.m_CacheManager.Values);
+                    UserOnline olduser = users.Find(o => o.LogonId == user.LogonId && o.BusinessModuleType == user.BusinessModuleType);
+                    if (olduser != null) this.m_CacheManager.Remove(olduser.Token);
+                }
+                this.m_CacheManager[user.Token] = user;
             }
             finally
             {

@@ -52,7 +52,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
         {
             #region Key
 
-            string key = type.ToString () + url;
+            string key = typeof(TChannel).FullName + type.ToString () + url;
        
             #endregion
 
@@ -65,8 +65,7 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
             {
                 if (storage.Count > 0)
                 {
-                    // The cast assumes this key was always popped with the same TChannel. Another
-                    // contract type on the same protocol and url fails here.
+                    // The key holds the contract type, so the pooled factory is of this TChannel.
                     factory = (ChannelFactory<TChannel>)storage.Pop();
                 }
                 else

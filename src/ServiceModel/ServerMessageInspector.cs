@@ -36,6 +36,12 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
                                                                       "/IDataAdapterService/"
                                                                   };
 
+        /// <summary>
+        /// Past this many tokens the fail counts start again, so tokens that never become valid do
+        /// not fill the memory.
+        /// </summary>
+        private const int MAX_INVALID_TOKENS = 10000;
+
         private static Dictionary<string, int> m_TokenInvalidCount = new Dictionary<string, int>();//Record the fail count of each token. Up to 5 fails return authenticate exception, more fails return max authenticate exception
 
         private global::Common.Logging.ILog m_Log = global::Common.Logging.LogManager.GetLogger("ApplicationServer");
@@ -68,6 +74,11 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
                     {
                         if (!m_TokenInvalidCount.ContainsKey(token))
                         {
+                            if (m_TokenInvalidCount.Count >= MAX_INVALID_TOKENS)
+                            {
+                                m_TokenInvalidCount.Clear();
+                            }
+
                             m_TokenInvalidCount[token] = 1;
                         }
                         else

@@ -66,8 +66,8 @@ namespace GALBERIX.Monitoring.Utility.ServiceModel
                     break;
                 }
             }
-            // With no matching endpoint or an empty address, a channel to an empty address is
-            // returned, so the failure shows up only on the first call.
+            // With no matching endpoint or an empty address, the empty address is refused at once
+            // with UriFormatException.
             if ((endpoint != null) && (endpoint.Address.AbsoluteUri != string.Empty))
             {
                 // Any binding name other than netTcpBinding, including unknown ones, falls back to
