@@ -95,6 +95,12 @@ namespace GALBERIX.Monitoring.Utility
         {
             DbProviderFactory providerFactory = GetClientFactory();
 
+            // A connection made before is closed first, so a reconnect leaves none open.
+            if (Connection != null)
+            {
+                Connection.Dispose();
+            }
+
             Connection = providerFactory.CreateConnection();
             Connection.ConnectionString = ConnectionSettings.ConnectionString;
             try
@@ -348,9 +354,8 @@ namespace GALBERIX.Monitoring.Utility
             dbParameter.SourceColumn = sourceColumn;
             dbParameter.Direction = parameterDirection;
 
-            // Only an AnsiString parameter turns null into DBNull; for any other DbType a null
-            // value is passed to the provider unchanged.
-            if (parameterValue == null && dbType == DbType.AnsiString)
+            // A null value of any DbType is sent as a database null.
+            if (parameterValue == null)
             {
                 parameterValue = System.DBNull.Value;
             }

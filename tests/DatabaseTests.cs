@@ -60,6 +60,12 @@ namespace GALBERIX.Monitoring.Utility.Tests
                 cmd.Parameters.Add(db.GetDbParameter(cmd, "station_type", DbType.Int32, 7));
                 cmd.Parameters.Add(db.GetDbParameter(cmd, "prefix", DbType.AnsiString, "WS-"));
                 Assert.Equal("WS-7", db.ExecuteDataTable(cmd).Rows[0][0]);
+
+                // A null value is sent as a database null whatever its type.
+                cmd = db.NewProcedureCommand("workstation_label");
+                cmd.Parameters.Add(db.GetDbParameter(cmd, "station_type", DbType.Int32, null));
+                cmd.Parameters.Add(db.GetDbParameter(cmd, "prefix", DbType.String, "WS-"));
+                Assert.Equal(DBNull.Value, db.ExecuteScalar(cmd));
                 Assert.Throws<ArgumentOutOfRangeException>(() => db.GetDbParameter(cmd, "x", DbType.Int32, 1, (ParameterDirection)42));
             }
         }

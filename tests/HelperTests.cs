@@ -94,13 +94,14 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.False(expression.ValidateExpressionFormat("[1,2]+[99999999999,1]"));
         }
 
-        private static void WriteImage(string path, int size, Color color)
+        private static void WriteImage(string path, int size, Color color, Color lowerHalf)
         {
             using (Bitmap image = new Bitmap(size, size))
             {
                 using (Graphics graphics = Graphics.FromImage(image))
                 {
                     graphics.Clear(color);
+                    graphics.FillRectangle(new SolidBrush(lowerHalf), 0, size / 2, size, size / 2);
                 }
                 image.Save(path, ImageFormat.Png);
             }
@@ -111,16 +112,19 @@ namespace GALBERIX.Monitoring.Utility.Tests
         {
             string root = Path.GetFullPath(ApplicationServerConfiguration.Instance.ImageRootPath);
             Directory.CreateDirectory(root);
-            WriteImage(Path.Combine(root, "Equipment.png"), 16, Color.Red);
-            WriteImage(Path.Combine(root, "Alarm.png"), 8, Color.Blue);
+            WriteImage(Path.Combine(root, "Equipment.png"), 32, Color.Red, Color.Lime);
+            WriteImage(Path.Combine(root, "Alarm.png"), 8, Color.Blue, Color.Blue);
             File.Delete(Path.Combine(root, "EquipmentAlarm.png"));
             File.Delete(Path.Combine(root, "Equipment_dark.png"));
 
             Assert.Equal("http://localhost/images/EquipmentAlarm.png", ImageCombiner.CheckCombinedImage("http://localhost/images/Equipment.png", "http://localhost/images/Alarm.png"));
             using (Bitmap combined = new Bitmap(Path.Combine(root, "EquipmentAlarm.png")))
             {
-                Assert.Equal(16, combined.Width);
+                Assert.Equal(32, combined.Width);
                 Assert.Equal(Color.Red.ToArgb(), combined.GetPixel(1, 1).ToArgb());
+                // The object image keeps its own size beside the mark.
+                Assert.Equal(Color.Red.ToArgb(), combined.GetPixel(1, 12).ToArgb());
+                Assert.Equal(Color.Lime.ToArgb(), combined.GetPixel(1, 20).ToArgb());
                 Assert.Equal(Color.Blue.ToArgb(), combined.GetPixel(10, 10).ToArgb());
             }
 
@@ -134,11 +138,32 @@ namespace GALBERIX.Monitoring.Utility.Tests
             }
         }
 
+        private static void NotifyOnce()
+        {
+            RepeatedPackageNotifyManager manager = RepeatedPackageNotifyManager.Instance;
+            AppDomain.CurrentDomain.SetData("notified", manager.IsCanNotify("host", "1"));
+            manager.Dispose();
+        }
+
         [Fact]
         public void RepeatedNotificationsAreSuppressedAndTheirCountsSaved()
         {
             string path = AppDomain.CurrentDomain.BaseDirectory + "Logs\\RepeatedPackages.log";
             Directory.CreateDirectory(Path.GetDirectoryName(path));
+
+            // A damaged file is passed over and the counts start empty.
+            File.WriteAllText(path, "{\"earlier,7\":");
+            AppDomain domain = AppDomain.CreateDomain("repeated", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(NotifyOnce);
+                Assert.True((bool)domain.GetData("notified"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+
             Dictionary<string, SavedPackage> earlier = new Dictionary<string, SavedPackage> { { "earlier,7", new SavedPackage { RepatedCounter = 2, Timestamp = DateTime.Now } } };
             File.WriteAllText(path, " " + UtilityHelper.ToJson(earlier));
 

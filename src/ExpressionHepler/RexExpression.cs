@@ -111,7 +111,7 @@ namespace GALBERIX.Monitoring.Utility.ExpressionHepler
             string tmpStr = str.Replace(" ", string.Empty);
             // Example: "[1,2][3,4]" becomes "TMPTMP", rejecting two references with no operator
             // between them.
-            tmpStr = Regex.Replace(str, @"\[\-?[0-9]+,[0-9]+\]", "TMP");
+            tmpStr = Regex.Replace(tmpStr, @"\[\-?[0-9]+,[0-9]+\]", "TMP");
 
             if (tmpStr.Contains("TMPTMP"))
             {

@@ -19,7 +19,7 @@ namespace GALBERIX.Monitoring.Utility.Images
     public static class ImageCombiner
     {
         /// <summary>
-        /// Serialises only the Save in CombineImage; GrayImage saves without this lock.
+        /// Serialises the Save in CombineImage and GrayImage.
         /// </summary>
         private static object m_Sync = new object();
         /// <summary>
@@ -139,19 +139,24 @@ namespace GALBERIX.Monitoring.Utility.Images
 
             //设置新图像为源图像画布  
             Graphics g = Graphics.FromImage(image2);
-            //源图像绘制
-            g.DrawImage(image2, 0, 0, 16, 16);
+            // The canvas already holds the source image at its own size.
             //添加标记水印
             g.DrawImage(image3, 4, 4, 16, 16);
             g.Dispose();
             image3.Dispose();
             lock (m_Sync)
             {
-                // The format is inferred from the file extension; with no known extension it is
-                // saved as PNG.
-                image2.Save(newImageFile);
+                try
+                {
+                    // The format is inferred from the file extension; with no known extension it
+                    // is saved as PNG.
+                    image2.Save(newImageFile);
+                }
+                finally
+                {
+                    image2.Dispose();
+                }
             }
-            image2.Dispose();
         }
 
 
@@ -182,8 +187,17 @@ namespace GALBERIX.Monitoring.Utility.Images
                     newImage.SetPixel(x, y, Color.FromArgb(grayColor, grayColor, grayColor));
                 }
             }
-            newImage.Save(newImageFile);
-            newImage.Dispose();
+            lock (m_Sync)
+            {
+                try
+                {
+                    newImage.Save(newImageFile);
+                }
+                finally
+                {
+                    newImage.Dispose();
+                }
+            }
         }
 
         /// <summary>
@@ -218,10 +232,13 @@ namespace GALBERIX.Monitoring.Utility.Images
                 using (MemoryStream s = new MemoryStream(photoBytes, true))
                 {
                     s.Write(photoBytes, 0, photoBytes.Length);
+                    s.Position = 0;
 
                     //打开Bytes中保存的图片
                     Bitmap bmPhoto = new Bitmap(s);
-                    result = bmPhoto;
+                    // A copy, since a bitmap read from a stream needs that stream while it lives.
+                    result = new Bitmap(bmPhoto);
+                    bmPhoto.Dispose();
                 }
             }
 

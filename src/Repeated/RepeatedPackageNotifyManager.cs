@@ -84,8 +84,12 @@ namespace GALBERIX.Monitoring.Utility.Repeated
             RepeatedPackage repeated = new RepeatedPackage();
             string key = GenerateKey(address, sequenceNumber);
            
-            bool isContainer = IsContainer(key, out repeated);
-            return  ProcessStrategy(isContainer, repeated, key, repeatCounter);
+            // One check at a time, so two calls for the same new key do not both add it.
+            lock (m_Sync)
+            {
+                bool isContainer = IsContainer(key, out repeated);
+                return  ProcessStrategy(isContainer, repeated, key, repeatCounter);
+            }
         }
 
         public void Dispose()
@@ -202,11 +206,18 @@ namespace GALBERIX.Monitoring.Utility.Repeated
             if (!string.IsNullOrEmpty(json))
             {
                 // The file must hold a JSON object of key to RepeatedPackage, matching what
-                // SavePackages writes.
-                Dictionary<string, RepeatedPackage> dic = UtilityHelper.FromJson(typeof(Dictionary<string, RepeatedPackage>), json) as Dictionary<string, RepeatedPackage>;
-                foreach (KeyValuePair<string, RepeatedPackage> keyValuePair in dic)
+                // SavePackages writes; a damaged file is passed over and the counts start empty.
+                try
                 {
-                    m_Packages.Add(keyValuePair.Key, keyValuePair.Value);
+                    Dictionary<string, RepeatedPackage> dic = UtilityHelper.FromJson(typeof(Dictionary<string, RepeatedPackage>), json) as Dictionary<string, RepeatedPackage>;
+                    foreach (KeyValuePair<string, RepeatedPackage> keyValuePair in dic)
+                    {
+                        m_Packages.Add(keyValuePair.Key, keyValuePair.Value);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    this.m_logger.Error("Repeated packages file " + path + " can not be read.", ex);
                 }
             }
         }
