@@ -47,8 +47,9 @@ namespace GALBERIX.Monitoring.Utility
         /// </summary>
         ~SafeDictionary()
         {
-            // Passes true, so even the finalizer clears the dictionary through the lock.
-            Dispose(true);
+            // Passes false: the finalizer must not wait on a lock that an abandoned enumerator
+            // may still hold.
+            Dispose(false);
         }
 
         /// <summary>
@@ -68,8 +69,8 @@ namespace GALBERIX.Monitoring.Utility
         {
             bool ret = false;
 
-            // If the lock cannot be taken within 5 seconds, or after dispose, the operation is
-            // skipped and ret stays false; a timeout cannot be told apart from a missing key.
+            // After dispose the operation is skipped and ret stays false; a lock not taken within
+            // 5 seconds throws TimeoutException.
             DoReadOperation(() => { ret = m_dict.ContainsKey(key); });
 
             return ret;
@@ -235,6 +236,10 @@ namespace GALBERIX.Monitoring.Utility
                     }
                 }
             }
+            else if (!m_disposed)
+            {
+                throw new TimeoutException("SafeDictionary read lock timeout.");
+            }
         }
 
         /// <summary>
@@ -257,6 +262,10 @@ namespace GALBERIX.Monitoring.Utility
                     }
                 }
             }
+            else if (!m_disposed)
+            {
+                throw new TimeoutException("SafeDictionary write lock timeout.");
+            }
         }
 
         /// <summary>
@@ -276,11 +285,10 @@ namespace GALBERIX.Monitoring.Utility
         {
             get 
             {
-                Dictionary<TKey, TValue>.KeyCollection keys = null;
+                List<TKey> keys = null;
 
-                // Returns the dictionary's live key view, so enumerating it later is done without
-                // the lock.
-                DoReadOperation(() => { keys = m_dict.Keys; });
+                // Returns a copy of the keys, so enumerating it later needs no lock.
+                DoReadOperation(() => { keys = new List<TKey>(m_dict.Keys); });
              
                 return keys; 
             }
@@ -337,6 +345,10 @@ namespace GALBERIX.Monitoring.Utility
                     }
                 }
             }
+            else if (!m_disposed)
+            {
+                throw new TimeoutException("SafeDictionary read lock timeout.");
+            }
             
             return ret;
         }
@@ -348,9 +360,9 @@ namespace GALBERIX.Monitoring.Utility
         {
             get 
             {
-                Dictionary<TKey, TValue>.ValueCollection values = null;
+                List<TValue> values = null;
 
-                DoReadOperation(() => { values = m_dict.Values; });
+                DoReadOperation(() => { values = new List<TValue>(m_dict.Values); });
 
                 return values; 
             }
@@ -367,8 +379,7 @@ namespace GALBERIX.Monitoring.Utility
             {
                 TValue temp = default(TValue);              
 
-                // A missing key throws KeyNotFoundException from inside the lock; a timeout
-                // instead returns default(TValue).
+                // A missing key throws KeyNotFoundException from inside the lock.
                 DoReadOperation(() => { temp = m_dict[key]; });
 
                 return temp;

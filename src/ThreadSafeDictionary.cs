@@ -21,7 +21,7 @@ namespace GALBERIX.Monitoring.Utility
 
         ~ThreadSafeDictionary()
         {
-            this.Dispose(true);
+            this.Dispose(false);
         }
 
         #endregion
@@ -85,7 +85,7 @@ namespace GALBERIX.Monitoring.Utility
         {
             bool isAdd = false;
 
-            if (this.Values.ContainsKey(key) == false)
+            if (this.IsContain(key) == false)
             {
                 this.DoWriteOperateion(
                     () =>
@@ -106,7 +106,7 @@ namespace GALBERIX.Monitoring.Utility
 
         public virtual void Add(Dictionary<TKey, TValue> dic)
         {
-            bool isAdd = false;
+            List<TValue> addValues = new List<TValue>();
 
             this.DoWriteOperateion(
                 () =>
@@ -116,17 +116,14 @@ namespace GALBERIX.Monitoring.Utility
                             if (this.Values.ContainsKey(keyValuePair.Key) == false)
                             {
                                 this.Values.Add(keyValuePair.Key, keyValuePair.Value);
-                                isAdd = true;
+                                addValues.Add(keyValuePair.Value);
                             }
                         }
                     });
 
-            if (isAdd)
+            foreach (TValue value in addValues)
             {
-                foreach (KeyValuePair<TKey, TValue> keyValuePair in dic)
-                {
-                    this.NotifyAddValueChanged(keyValuePair);
-                }
+                this.NotifyAddValueChanged(value);
             }
         }
 
@@ -155,9 +152,7 @@ namespace GALBERIX.Monitoring.Utility
                     {
                         TValue dicValue = default(TValue);
 
-                        this.Values.TryGetValue(key, out dicValue);
-
-                        if (dicValue != null)
+                        if (this.Values.TryGetValue(key, out dicValue))
                         {
                             this.Values.Remove(key);
                         }
@@ -209,9 +204,7 @@ namespace GALBERIX.Monitoring.Utility
                     {
                         TValue dicValue = default(TValue);
 
-                        this.Values.TryGetValue(key, out dicValue);
-
-                        if (dicValue != null)
+                        if (this.Values.TryGetValue(key, out dicValue))
                         {
                             this.Values.Remove(key);
                             removeValues.Add(dicValue);
@@ -235,9 +228,7 @@ namespace GALBERIX.Monitoring.Utility
                         {
                             TValue dicValue = default(TValue);
 
-                            this.Values.TryGetValue(key, out dicValue);
-
-                            if (dicValue != null)
+                            if (this.Values.TryGetValue(key, out dicValue))
                             {
                                 this.Values.Remove(key);
                                 removeValues.Add(dicValue);
@@ -434,6 +425,10 @@ namespace GALBERIX.Monitoring.Utility
                     }
                 }
             }
+            else if (!this.m_disposed)
+            {
+                throw new TimeoutException("ThreadSafeDictionary read lock timeout.");
+            }
         }
 
         protected void DoWriteOperateion(OperatitonDelegate operation)
@@ -452,11 +447,19 @@ namespace GALBERIX.Monitoring.Utility
                     }
                 }
             }
+            else if (!this.m_disposed)
+            {
+                throw new TimeoutException("ThreadSafeDictionary write lock timeout.");
+            }
         }
 
         public IEnumerator<TValue> GetEnumerator()
         {
-            this.m_lock.TryEnterReadLock(this.m_Timeout);
+            if (!this.m_lock.TryEnterReadLock(this.m_Timeout))
+            {
+                throw new TimeoutException("ThreadSafeDictionary read lock timeout.");
+            }
+
             try
             {
                 foreach (var item in this.Values)

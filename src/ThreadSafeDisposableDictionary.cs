@@ -24,12 +24,13 @@ namespace GALBERIX.Monitoring.Utility
 
                         this.Values.TryGetValue(key, out dicValue);
 
-                        if (dicValue != null)
+                        // The same instance stored again is kept, not disposed.
+                        if (dicValue != null && dicValue != value)
                         {
                             dicValue.Dispose();
-                            this.Values.Remove(key);
                         }
 
+                        this.Values.Remove(key);
                         this.Values.Add(key, value);
                     });
         }

@@ -211,7 +211,7 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.True(GlobalDispatcher.Dispatchers.ContainsKey("ccr-shared"));
 
             Assert.Equal("ccr-domain", HandlingThread(string.Empty));
-            Assert.Equal("pool", HandlingThread("<add key='globalthread' value='true' />"));
+            Assert.Equal("Golbal", HandlingThread("<add key='globalthread' value='true' />"));
             Assert.Equal("Golbal", HandlingThread("<add key='globalthread' value='true' /><add key='threadCount' value='2' />"));
         }
 

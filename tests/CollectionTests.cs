@@ -76,6 +76,25 @@ namespace GALBERIX.Monitoring.Utility.Tests
             Assert.True(dictionary.Remove("a"));
             Assert.False(dictionary.ContainsKey("a"));
             Assert.Single(dictionary);
+
+            // Keys and Values are copies, which a later write leaves as they were.
+            ICollection<string> keys = dictionary.Keys;
+            ICollection<int> values = dictionary.Values;
+            dictionary.Add("c", 3);
+            Assert.Equal(new[] { "b" }, keys.ToArray());
+            Assert.Equal(new[] { 2 }, values.ToArray());
+
+            // A write that cannot take the lock while an enumeration holds it fails instead of
+            // being lost.
+            Exception error = null;
+            using (IEnumerator<KeyValuePair<string, int>> reader = dictionary.GetEnumerator())
+            {
+                reader.MoveNext();
+                Thread writer = new Thread(() => { try { dictionary["d"] = 4; } catch (Exception ex) { error = ex; } });
+                writer.Start();
+                writer.Join();
+            }
+            Assert.IsType<TimeoutException>(error);
         }
 
         [Fact]
@@ -101,6 +120,26 @@ namespace GALBERIX.Monitoring.Utility.Tests
             dictionary.Clear();
             Assert.Equal(0, dictionary.Count());
             Assert.Equal(new[] { "bravo" }, (List<string>)removed.Last());
+
+            // A bulk add reports each value it added, and only those.
+            dictionary.Add("c", "charlie");
+            dictionary.Add(new Dictionary<string, string> { { "c", "again" }, { "d", "delta" } });
+            Assert.Equal(new object[] { "alpha", "beta", "charlie", "delta" }, added);
+
+            // A stored null is updated and removed like any value.
+            dictionary.Update("d", null);
+            dictionary.Update("d", "delta");
+            dictionary.Update("d", null);
+            dictionary.Remove("d");
+            Assert.False(dictionary.IsContain("d"));
+
+            // Removing a missing key of a struct-valued dictionary reports nothing.
+            ThreadSafeDictionary<string, int> numbers = new ThreadSafeDictionary<string, int>();
+            numbers.RemoveValueChanged += (value, e) => removed.Add(value);
+            int removals = removed.Count;
+            numbers.Remove("missing");
+            numbers.Remove(new List<string> { "missing" });
+            Assert.Equal(removals, removed.Count);
         }
 
         [Fact]

@@ -20,7 +20,8 @@ namespace GALBERIX.Monitoring.Utility.Tests
         public void PassingChecksGiveOkayAndAMixGivesFault()
         {
             bool healthy = true;
-            using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => healthy, "host") { CheckInterval = TimeSpan.FromMilliseconds(50) })
+            // A check that throws counts as a failed check.
+            using (StatusMonitor<string> monitor = new StatusMonitor<string>(host => healthy ? true : throw new TimeoutException("probe"), "host") { CheckInterval = TimeSpan.FromMilliseconds(50) })
             {
                 ConcurrentQueue<StatusChangedArgs<string>> changes = Watch(monitor);
                 monitor.Start();
@@ -88,6 +89,9 @@ namespace GALBERIX.Monitoring.Utility.Tests
             object seen = null;
             TimeOutOperation.Run(state => seen = state, "done", TimeSpan.FromSeconds(5));
             Assert.Equal("done", seen);
+
+            // The operation's exception reaches the caller.
+            Assert.Throws<InvalidOperationException>(() => TimeOutOperation.Run(() => { throw new InvalidOperationException("probe"); }, TimeSpan.FromSeconds(5)));
         }
 
         [Fact]

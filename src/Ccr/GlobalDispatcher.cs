@@ -57,9 +57,7 @@ namespace GALBERIX.Monitoring.Utility.Ccr
                 if (m_globalDispatcher == null)
                 {
                     string threadCount = ConfigurationSettings.AppSettings["threadCount"];
-                    // When threadCount is missing or empty no dispatcher is created and null is
-                    // returned; the default of 20 threads applies only when the value fails to
-                    // parse.
+                    // A missing, empty or unparsable threadCount gives the default of 20 threads.
                     if (!string.IsNullOrEmpty(threadCount))
                     {
                         try
@@ -71,6 +69,10 @@ namespace GALBERIX.Monitoring.Utility.Ccr
                         {
                             m_globalDispatcher = new Dispatcher(DEFAULT_THREAD_COUNT, "Golbal");
                         }
+                    }
+                    else
+                    {
+                        m_globalDispatcher = new Dispatcher(DEFAULT_THREAD_COUNT, "Golbal");
                     }
                 }
                 return m_globalDispatcher;

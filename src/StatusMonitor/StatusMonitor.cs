@@ -118,48 +118,61 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
 
         private void LoopCheck()
         {
-            //当前对象状态
-			bool currentState = m_CheckStateFunc(Target);
+            // Checks run one at a time, even when a slow or aborted check overlaps the next tick.
+            lock (m_StatusAnalyzer)
+            {
+                //当前对象状态
+                // A check that throws counts as a failed check.
+                bool currentState;
+                try
+                {
+                    currentState = m_CheckStateFunc(Target);
+                }
+                catch (Exception)
+                {
+                    currentState = false;
+                }
 
-			// 添加检测状态到分析器并获取分析结果
-            m_StatusAnalyzer.AddNewState(currentState);
-            ObjectStatus currentStatus = m_StatusAnalyzer.Analyze();
+				// 添加检测状态到分析器并获取分析结果
+                m_StatusAnalyzer.AddNewState(currentState);
+                ObjectStatus currentStatus = m_StatusAnalyzer.Analyze();
 
-			// 检查状态是否变化，并且激活事件
-			if (currentStatus != m_OrginalStatus)
-			{
-				var arg = new StatusChangedArgs<T>
+				// 检查状态是否变化，并且激活事件
+				if (currentStatus != m_OrginalStatus)
 				{
-					Target = Target,
-					CurrentStatus = currentStatus,
-                    OrginalStatus = m_OrginalStatus
-				};
-                // Updated before the delay branch, so a status reported later is compared with
-                // Crash even while that crash is still held.
-                m_OrginalStatus = currentStatus;
+					var arg = new StatusChangedArgs<T>
+					{
+						Target = Target,
+						CurrentStatus = currentStatus,
+                        OrginalStatus = m_OrginalStatus
+					};
+                    // Updated before the delay branch, so a status reported later is compared with
+                    // Crash even while that crash is still held.
+                    m_OrginalStatus = currentStatus;
 
-                // Example: with the default 10 s delay and 2 s polls, about five polls can pass
-                // before the crash is reported.
-                if (currentStatus == ObjectStatus.Crash && m_ObjectCrashDelayTime.TotalMilliseconds > 0)
-                {
-                    m_ObjectCrashArgs = arg;
-                    // Infinite period makes the delay timer fire only once per crash.
-                    m_DelayTimer.Change(ObjectCrashDelayTime, TimeSpan.FromMilliseconds(Timeout.Infinite));
-                    return;
-                }
-
-                // A held crash still pending means the target changed status within the delay; the
-                // crash is dropped and this event is flagged as recovery.
-                lock (m_CrashArgsLock)
-                {
-                    if (m_ObjectCrashArgs != null)
+                    // Example: with the default 10 s delay and 2 s polls, about five polls can pass
+                    // before the crash is reported.
+                    if (currentStatus == ObjectStatus.Crash && m_ObjectCrashDelayTime.TotalMilliseconds > 0)
                     {
-                        m_ObjectCrashArgs = null;
-                        arg.IsRecoverInCrashDelayTime = true;
+                        m_ObjectCrashArgs = arg;
+                        // Infinite period makes the delay timer fire only once per crash.
+                        m_DelayTimer.Change(ObjectCrashDelayTime, TimeSpan.FromMilliseconds(Timeout.Infinite));
+                        return;
                     }
-                }
-                OnObjectStatusChanged(arg);
-			}
+
+                    // A held crash still pending means the target changed status within the delay; the
+                    // crash is dropped and this event is flagged as recovery.
+                    lock (m_CrashArgsLock)
+                    {
+                        if (m_ObjectCrashArgs != null)
+                        {
+                            m_ObjectCrashArgs = null;
+                            arg.IsRecoverInCrashDelayTime = true;
+                        }
+                    }
+                    OnObjectStatusChanged(arg);
+				}
+            }
         }
 
         public event EventHandler<StatusChangedArgs<T>> ObjectStatusChanged;

@@ -17,10 +17,10 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
          public static void Run( ThreadStart operation, TimeSpan timeout)
          {
              AutoResetEvent autoReset = new AutoResetEvent(false);
-             
-             // The event is set only if operation returns normally; an exception on the worker
-             // thread is not caught here.
-             Thread thread = new Thread(() => { operation(); autoReset.Set(); });
+             Exception error = null;
+
+             // An exception of the operation is caught on the worker thread and thrown again here.
+             Thread thread = new Thread(() => { try { operation(); } catch (Exception ex) when (!(ex is ThreadAbortException)) { error = ex; } autoReset.Set(); });
              // A background thread does not keep the process alive if the operation hangs.
              thread.IsBackground = true;
              thread.Start();
@@ -34,6 +34,11 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
              }
 
              autoReset.Close();
+
+             if (error != null)
+             {
+                 throw error;
+             }
          }
 
          /// <summary>
@@ -45,9 +50,10 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
          public static void Run(ParameterizedThreadStart operation, object state, TimeSpan timeout)
          {
              AutoResetEvent autoReset = new AutoResetEvent(false);          
+             Exception error = null;
 
              //操作入口
-             Thread thread = new Thread(() => { operation(state); autoReset.Set(); } );
+             Thread thread = new Thread(() => { try { operation(state); } catch (Exception ex) when (!(ex is ThreadAbortException)) { error = ex; } autoReset.Set(); } );
              thread.IsBackground = true;
              thread.Start();
 
@@ -58,6 +64,11 @@ namespace GALBERIX.Monitoring.Utility.StatusMonitor
              }
 
              autoReset.Close();
+
+             if (error != null)
+             {
+                 throw error;
+             }
          }
      }
 }

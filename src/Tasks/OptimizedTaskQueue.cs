@@ -279,50 +279,56 @@ namespace GALBERIX.Monitoring.Utility.Tasks
 
         private void RunTask(TaskBase task)
         {
-            try
+            bool retry;
+            do
             {
-                if (task.Status == TaskStatus.Running)
+                retry = false;
+                try
                 {
-                    task.Run();
-                    task.CompareExchangeStatus(TaskStatus.RanToCompletion, TaskStatus.Running);
-                }
-                else if (task.Status == TaskStatus.Retrying)
-                {
-                    // Backs off linearly with the retry count: the third retry waits 600 ms.
-                    Thread.Sleep(task.RetryCount * 200);
-                    task.Run();
-                    task.CompareExchangeStatus(TaskStatus.RanToCompletion, TaskStatus.Retrying);
-                }
-            }
-            catch (ThreadAbortException)
-            {
-                // Abort is reset so the worker thread keeps serving the queue; the task is left in
-                // its current status.
-                Thread.ResetAbort();
-            }
-            catch (Exception ex)
-            {
-                task.FaultException = ex;
-                // Retries recurse on the same thread, so unlimited retries of a task that always
-                // fails keep this worker busy and deepen the stack.
-                if (MaxRetryCount == -1 
-                    || task.RetryCount < MaxRetryCount)
-                {
-                    if (task.CompareExchangeStatus(TaskStatus.Retrying, TaskStatus.Running) != TaskStatus.Canceled)
+                    if (task.Status == TaskStatus.Running)
                     {
-                        RunTask(task);
+                        task.Run();
+                        task.CompareExchangeStatus(TaskStatus.RanToCompletion, TaskStatus.Running);
+                    }
+                    else if (task.Status == TaskStatus.Retrying)
+                    {
+                        // Backs off linearly with the retry count: the third retry waits 600 ms.
+                        Thread.Sleep(task.RetryCount * 200);
+                        task.Run();
+                        task.CompareExchangeStatus(TaskStatus.RanToCompletion, TaskStatus.Retrying);
                     }
                 }
-                else
+                catch (ThreadAbortException)
                 {
-					// Marks the task CastAway from Retrying, or from Running if it failed on its
-					// first run.
-					if(task.CompareExchangeStatus(TaskStatus.CastAway,TaskStatus.Retrying) != TaskStatus.Retrying)
-					{
-						task.CompareExchangeStatus(TaskStatus.CastAway,TaskStatus.Running);
-					}
+                    // Abort is reset so the worker thread keeps serving the queue; the task is left in
+                    // its current status.
+                    Thread.ResetAbort();
+                }
+                catch (Exception ex)
+                {
+                    task.FaultException = ex;
+                    // Retries loop on the same thread, so unlimited retries of a task that always
+                    // fails keep this worker busy.
+                    if (MaxRetryCount == -1 
+                        || task.RetryCount < MaxRetryCount)
+                    {
+                        if (task.CompareExchangeStatus(TaskStatus.Retrying, TaskStatus.Running) != TaskStatus.Canceled)
+                        {
+                            retry = true;
+                        }
+                    }
+                    else
+                    {
+						// Marks the task CastAway from Retrying, or from Running if it failed on its
+						// first run.
+						if(task.CompareExchangeStatus(TaskStatus.CastAway,TaskStatus.Retrying) != TaskStatus.Retrying)
+						{
+							task.CompareExchangeStatus(TaskStatus.CastAway,TaskStatus.Running);
+						}
+                    }
                 }
             }
+            while (retry);
         }
     }
 }

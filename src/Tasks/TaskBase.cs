@@ -149,9 +149,9 @@ namespace GALBERIX.Monitoring.Utility.Tasks
 
         protected void OnStatusChanged(TaskStatusChangedEventArgs args)
         {
-            if (this.StatusChanged != null)
+            EventHandler<TaskStatusChangedEventArgs> handler = this.StatusChanged;
+            if (handler != null)
             {
-                EventHandler<TaskStatusChangedEventArgs> handler = this.StatusChanged;
                 handler(this, args);
 
                 if (this.IsFinished)

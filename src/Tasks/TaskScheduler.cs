@@ -50,11 +50,11 @@ namespace GALBERIX.Monitoring.Utility.Tasks
                     retQueue = m_TaskQueueCreator();
                     m_Queues[taskType] = retQueue;
                 }
+
+                retQueue = m_Queues[taskType];
             }
 
-            // Read outside the lock; this is safe only because entries are added and never
-            // removed, and the add finished inside the lock above.
-            return m_Queues[taskType];
+            return retQueue;
         }
     }
 }

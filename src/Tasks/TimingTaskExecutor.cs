@@ -36,7 +36,10 @@ namespace GALBERIX.Monitoring.Utility.Tasks
             // A period of -1 ms makes the timer fire once.
             timingTask.Timer = new Timer(Do, timingTask, timeSpan, new TimeSpan(-1));
             // Keeping the task in the list holds a reference to its timer until it fires.
-            m_Tasks.Add(timingTask);
+            lock (m_Tasks)
+            {
+                m_Tasks.Add(timingTask);
+            }
         }
 
         class TimingTask
@@ -50,10 +53,13 @@ namespace GALBERIX.Monitoring.Utility.Tasks
         {
             var task = (TimingTask)state;
 
-            // Timer and list entry are released only after posting; the list has no lock.
+            // Timer and list entry are released only after posting.
             task.Task.Post(m_Scheduler);
             task.Timer.Dispose();
-            m_Tasks.Remove(task);
+            lock (m_Tasks)
+            {
+                m_Tasks.Remove(task);
+            }
         }
 
 
